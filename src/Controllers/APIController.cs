@@ -192,7 +192,7 @@ namespace LicenseWEBAPI.Controllers
         }
         [HttpPost]
         [Route("Licences/Tools/{ToolId}/{ToolName}/GenerateSubscriptionRequest")]
-        public async Task<IActionResult> GenerateCustomLicenseRequest(string ToolId, string ToolName, [FromBody] List<SubscriptionRequestModel> request)
+        public async Task<IActionResult> GenerateCustomLicenseRequest(string ToolId, string ToolName, [FromBody] List<ModuleLicense> request)
         {
             try
             {

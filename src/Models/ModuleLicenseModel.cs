@@ -12,5 +12,7 @@ namespace LicenseWEBAPI.Models
         public int TotalDays { get; set; }
         public int TotalItems { get; set; }
         public long lTotalSize { get; set; }
+        public List<string> Items { get; set; } = new();
+        public long lUsedSize { get; set; }
     }
 }

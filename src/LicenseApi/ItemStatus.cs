@@ -1,0 +1,4 @@
+namespace LicenseApi
+{
+    public enum ItemStatus { Allowed, Exists, LimitReached, ModuleNotActivated }
+}

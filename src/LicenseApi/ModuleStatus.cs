@@ -1,0 +1,4 @@
+namespace LicenseApi
+{
+    public enum ModuleStatus { NotActivated, Activated, Expired }
+}

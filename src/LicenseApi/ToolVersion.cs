@@ -1,0 +1,4 @@
+namespace LicenseApi
+{
+    public enum ToolVersion { Demo, Licensed, Expired }
+}
