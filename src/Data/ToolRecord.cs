@@ -26,8 +26,9 @@ namespace LicenseWithApi.Data
 
         public void Save(int toolId)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(PathOf(toolId)));
-            File.WriteAllText(PathOf(toolId), JsonSerializer.Serialize(this));
+            string path = PathOf(toolId);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, JsonSerializer.Serialize(this));
         }
     }
 }
