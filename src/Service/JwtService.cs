@@ -39,8 +39,7 @@ namespace LicenseWEBAPI.Service
                 issuer: "JwtAuthDemo",
                 audience: "JwtAuthDemoUsers", 
                 claims: claims,
-                expires: DateTime.Now.AddMinutes(
-                    Convert.ToDouble("60")),
+                expires: DateTime.Now.AddMinutes(60),
                 signingCredentials: creds
             );
 
