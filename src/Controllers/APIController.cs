@@ -168,7 +168,7 @@ namespace LicenseWEBAPI.Controllers
         }
         [HttpGet]
         [Route("Licences/Tools/{ToolId}/{ToolName}/Modules/{ModuleId}/{ModuleName}/ItemId/{ItemId}/isStorageAvailable")]
-        public async Task<IActionResult> GetItemStatusOnAddItem(string ToolId, string ToolName, string ModuleId, string ModuleName, string ItemId, [FromBody] ItemRequest request)
+        public async Task<IActionResult> isStorageAvailable(string ToolId, string ToolName, string ModuleId, string ModuleName, string ItemId, [FromBody] ItemRequest request)
         {
             try
             {
